@@ -181,7 +181,7 @@ public partial class ImportPage : UserControl
         }
     }
 
-    private static T? FindAncestor<T>(DependencyObject current) where T : DependencyObject
+    internal static T? FindAncestor<T>(DependencyObject current) where T : DependencyObject
     {
         do
         {

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace music_player.Controls
+{
+    /// <summary>
+    /// 列表页的按钮
+    /// </summary>
+    public class ImageButton : Button
+    {
+    }
+}
