@@ -30,17 +30,6 @@ public partial class ExportPage : UserControl
         }
     }
 
-    private static string GetExportPath()
-    {
-        var exportPath = Path.Combine(Environment.CurrentDirectory, "Export");
-        if (!Directory.Exists(exportPath))
-        {
-            Directory.CreateDirectory(exportPath);
-        }
-
-        return exportPath;
-    }
-
     private void btnExport_Click(object sender, RoutedEventArgs e)
     {
         var file = SaveFileAction?.Invoke();
@@ -50,7 +39,8 @@ public partial class ExportPage : UserControl
             return;
         }
 
-        var targetPath = Path.Combine(GetExportPath(), file.Name + ".zg");
+        var exportPath = Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "Export")).FullName;
+        var targetPath = Path.Combine(exportPath, file.Name + ".zg");
         var result = ZgFileEncodeProvider.DecodeAndUnZipFile(file.Mp3Path, file.TxtPath, targetPath);
         if (result.IsSuccess)
         {

@@ -8,11 +8,11 @@ namespace music_player.Common
         /// <summary>
         /// 加密zip得到zg文件的密码
         /// </summary>
-        public const string ZGPassword = "Playeah.zg.2024";
+        public const string ZGPassword = "Playeah.zg";
 
         /// <summary>
         /// 压缩mp3和段落文件的zip密码
         /// </summary>
-        public const string ZIPPassword = "Playeah.zip.2024";
+        public const string ZIPPassword = "Playeah.zip";
     }
 }
