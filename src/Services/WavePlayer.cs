@@ -75,7 +75,7 @@ namespace music_player.Services
         }
 
         /// <summary>
-        /// 是否使用Asio输出, 切换时保留播放位置和播放状态
+        /// 是否使用Asio输出, 切换时保留播放状态, 读取器和播放位置不变
         /// </summary>
         public bool IsAsio
         {
@@ -83,14 +83,12 @@ namespace music_player.Services
             set
             {
                 var isPlaying = IsPlaying;
-                var position = CurrentPosition;
                 _isAsio = value;
                 if (_reader == null)
                 {
                     return;
                 }
                 CreateOutput();
-                CurrentPosition = position;
                 if (isPlaying)
                 {
                     Play();

@@ -43,37 +43,19 @@ namespace music_player.Model
         /// <summary>
         /// 段落的中文名称, 如 chorus2 => 副歌2
         /// </summary>
-        public string SectionTitle
-        {
-            get
-            {
-                foreach (var kind in SectionKinds)
-                {
-                    if (SectionName.Contains(kind.Name))
-                    {
-                        return SectionName.Replace(kind.Name, kind.Title);
-                    }
-                }
-                return SectionName;
-            }
-        }
+        public string SectionTitle => Kind is { Name: not null } kind ? SectionName.Replace(kind.Name, kind.Title) : SectionName;
 
         /// <summary>
         /// 段落条的颜色
         /// </summary>
-        public Brush SectionColor
-        {
-            get
-            {
-                foreach (var kind in SectionKinds)
-                {
-                    if (SectionName.Contains(kind.Name))
-                    {
-                        return new SolidColorBrush(Color.FromRgb(kind.R, kind.G, kind.B));
-                    }
-                }
-                return new SolidColorBrush(Color.FromRgb(0x55, 0x55, 0x55));
-            }
-        }
+        public Brush SectionColor => new SolidColorBrush(Kind is { Name: not null } kind
+            ? Color.FromRgb(kind.R, kind.G, kind.B)
+            : Color.FromRgb(0x55, 0x55, 0x55));
+
+        /// <summary>
+        /// 段落名称中的段落类型
+        /// </summary>
+        private (string Name, string Title, byte R, byte G, byte B) Kind =>
+            Array.Find(SectionKinds, kind => SectionName.Contains(kind.Name));
     }
 }

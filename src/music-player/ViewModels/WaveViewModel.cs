@@ -112,11 +112,8 @@ namespace music_player.ViewModels
         /// </summary>
         public double ClickSectionWithPosition
         {
-            set
-            {
-                var mills = value * 1000;
-                CurrentSection = SectionList?.FirstOrDefault(item => item.StartTime <= mills && item.EndTime > mills);
-            }
+            set => CurrentSection = SectionList == null ? null
+                : MusicSectionUtil.SectionContainsBeat(SectionList, GetBeatByMills(value * 1000)!);
         }
 
         /// <summary>
