@@ -175,8 +175,7 @@ namespace music_player.Utils
                     {
                         beat.SectionName = newTempEndBeatSection?.SectionName ?? "Empty";
                     }
-
-                    if (newTempEndBeatSection != null && beat.BeatNo == newTempEndBeatSection.StartBeatNo)
+                    else if (newTempEndBeatSection != null && beat.BeatNo == newTempEndBeatSection.StartBeatNo)
                     {
                         beat.SectionName = "";
                     }

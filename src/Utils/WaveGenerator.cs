@@ -24,8 +24,8 @@ namespace music_player.Utils
         {
             try
             {
-                var audioStream = new Mp3FileReader(musicPath);
-                var sampleChannel = new WaveChannel32(audioStream);
+                using var audioStream = new Mp3FileReader(musicPath);
+                using var sampleChannel = new WaveChannel32(audioStream);
                 var totalTimeMills = sampleChannel.TotalTime.TotalMilliseconds;
                 var validStartTime = startTime < 0 ? 0 : startTime;
                 var validDuringTime = (endTime <= 0 || endTime > totalTimeMills ? totalTimeMills : endTime) - validStartTime;

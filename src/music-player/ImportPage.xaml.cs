@@ -87,7 +87,12 @@ public partial class ImportPage : UserControl
                         FileInfos.Add(fileInfoResult.Data);
                     });
                 }
-            });
+                else
+                {
+                    Application.Current.Dispatcher.BeginInvoke(() => MessageBox.Show($"{item} 导入失败:\n{fileInfoResult.Message}", "导入"));
+                }
+            }).ContinueWith(task => Application.Current.Dispatcher.BeginInvoke(() => MessageBox.Show($"{item} 导入失败:\n{task.Exception!.InnerException!.Message}", "导入")),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
 
         return Result.Success(null);

@@ -348,19 +348,19 @@ namespace music_player
                     }
                     break;
 
-                case Key.E:
+                case Key.E when !comboBoxSectionName.IsKeyboardFocusWithin:
                     ZoomOut();
                     return true;
 
-                case Key.R:
+                case Key.R when !comboBoxSectionName.IsKeyboardFocusWithin:
                     ZoomIn();
                     return true;
 
-                case Key.I:
+                case Key.I when !comboBoxSectionName.IsKeyboardFocusWithin:
                     NewSection();
                     return true;
 
-                case Key.Delete:
+                case Key.Delete when !comboBoxSectionName.IsKeyboardFocusWithin:
                     DeleteSection();
                     return true;
 

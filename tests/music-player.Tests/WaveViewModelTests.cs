@@ -105,6 +105,11 @@ namespace music_player.Tests
             model.SlideToStartBeat = Beat(model, 16);
             Assert.Equal("Empty:1-2 intro:3-3 chorus:4-15 outro:16-16", Layout(model));
             Assert.Equal(4, model.CurrentSection!.StartBeatNo);
+
+            model = LoadSong();
+            model.ClickSectionWithPosition = 2.2;
+            model.SlideToEndBeat = Beat(model, 12);
+            Assert.Equal("Empty:1-2 intro:3-12 outro:13-16", Layout(model));
         }
 
         [Fact]

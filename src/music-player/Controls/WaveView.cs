@@ -59,6 +59,7 @@ namespace music_player
         {
             var oldValue = (Brush)e.OldValue;
             var newValue = (Brush)e.NewValue;
+            ((WaveView)d)._centerLine.Stroke = newValue;
         }
 
         private static object OnCoerceCenterLineBrush(
@@ -105,7 +106,7 @@ namespace music_player
             {
                 _waveCanvas.Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
                 _centerLine.StrokeThickness = 1;
-                _centerLine.Stroke = new SolidColorBrush(Colors.White);
+                _centerLine.Stroke = CenterLineBrush;
                 _leftChannelLine.StrokeThickness = 1;
                 _leftChannelLine.StrokeLineJoin = PenLineJoin.Round;
                 _leftChannelLine.Stroke = new SolidColorBrush(Color.FromArgb(255, 0, 79, 234));
@@ -162,6 +163,11 @@ namespace music_player
             if (_waveCanvas != null) { _waveCanvas.Children.Clear(); }
             if (_sectionCanvas != null) { _sectionCanvas.Children.Clear(); }
             if (_progressCanvas != null) { _progressCanvas.Children.Clear(); }
+            if (_chooseRegionCanvas != null) { _chooseRegionCanvas.Children.Clear(); }
+            _startLine.MouseEnter -= ChooseLine_MouseEnter;
+            _startLine.MouseLeave -= ChooseLine_MouseLeave;
+            _endLine.MouseEnter -= ChooseLine_MouseEnter;
+            _endLine.MouseLeave -= ChooseLine_MouseLeave;
         }
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
@@ -331,6 +337,8 @@ namespace music_player
             var minMills = _model.TotalTime * 1000 / _waveCanvas.RenderSize.Width;
             var nextMills = Math.Max(1, Math.Min(value, minMills));
             _currentMillsPerWidth = nextMills;
+            var totalMills = _model.TotalTime * 1000;
+            _currentOffsetMills = Math.Max(0, Math.Min(_currentOffsetMills, totalMills - Math.Min(_waveCanvas.RenderSize.Width * nextMills, totalMills)));
             UpdateWithMouse();
         }
 
@@ -507,7 +515,7 @@ namespace music_player
             if (isMouseUp)
             {
                 var beatList = _model.SectionList.SelectMany(item => item.MusicBeatList).OrderBy(item => item.StartTime).ToList();
-                var seekBeat = beatList.ToList().LastOrDefault(item => item.StartTime < _currentEndCursorMills);
+                var seekBeat = beatList.ToList().LastOrDefault(item => item.StartTime < _currentEndCursorMills) ?? minBeat;
                 if (seekBeat.BeatNo < minBeat.BeatNo)
                 {
                     seekBeat = minBeat;

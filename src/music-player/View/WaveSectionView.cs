@@ -205,6 +205,14 @@ namespace music_player
             {
                 _beatCanvas.Children.Clear();
             }
+            if (_chooseRegionCanvas != null)
+            {
+                _chooseRegionCanvas.Children.Clear();
+            }
+            _startLine.MouseEnter -= ChooseLine_MouseEnter;
+            _startLine.MouseLeave -= ChooseLine_MouseLeave;
+            _endLine.MouseEnter -= ChooseLine_MouseEnter;
+            _endLine.MouseLeave -= ChooseLine_MouseLeave;
         }
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
@@ -495,7 +503,7 @@ namespace music_player
 
             if (isMouseUp)
             {
-                MusicBeatBean maxBeat = _model.SectionList.SelectMany(item => item.MusicBeatList).OrderBy(item => item.StartTime).ToList().LastOrDefault(item => item.StartTime < _currentEndCursorMills);
+                MusicBeatBean maxBeat = _model.SectionList.SelectMany(item => item.MusicBeatList).OrderBy(item => item.StartTime).ToList().LastOrDefault(item => item.StartTime < _currentEndCursorMills) ?? leftCursor;
                 if (maxBeat.BeatNo < leftCursor.BeatNo)
                 {
                     maxBeat = leftCursor;
@@ -1123,6 +1131,7 @@ namespace music_player
             // 当前每一个 width 代表的毫秒数在1~MaxMillsPerWidth之间
             double newMPC = Math.Max(1, Math.Min(mpc, Math.Min(maxMPC, MaxMillsPerWidth)));
             _currentMillsPerWidth = newMPC;
+            _currentOffsetMills = Math.Max(0, Math.Min(_currentOffsetMills, totalMills - Math.Min(width * newMPC, totalMills)));
             UpdateWithMouse();
         }
 
@@ -1138,7 +1147,7 @@ namespace music_player
 
         public double GetChooseMills()
         {
-            return _chooseLine.X1 <= 0 || _centerLine.X1 >= _chooseRegionCanvas.RenderSize.Width
+            return _chooseLine.X1 <= 0 || _chooseLine.X1 >= _chooseRegionCanvas.RenderSize.Width
                 ? -1
                 : _currentOffsetMills + _chooseLine.X1 * _currentMillsPerWidth;
         }
