@@ -7,7 +7,7 @@ namespace Infrastructure
     /// </summary>
     public interface IZgFileRepository
     {
-        List<ZgFileHistoryInfo> GetImportListAsync();
+        List<ZgFileHistoryInfo> GetImportList();
 
         void InsertImportFile(ZgFileHistoryInfo info);
 
@@ -15,7 +15,7 @@ namespace Infrastructure
 
         void ClearImportFiles();
 
-        List<ZgFileHistoryInfo> GetExportListAsync();
+        List<ZgFileHistoryInfo> GetExportList();
 
         void InsertExportFile(ZgFileHistoryInfo info);
     }

@@ -20,7 +20,7 @@ namespace Infrastructure
                 : new History();
         }
 
-        public List<ZgFileHistoryInfo> GetImportListAsync()
+        public List<ZgFileHistoryInfo> GetImportList()
         {
             lock (_lock) { return _history.Imports.ToList(); }
         }
@@ -40,7 +40,7 @@ namespace Infrastructure
             lock (_lock) { _history.Imports.Clear(); Save(); }
         }
 
-        public List<ZgFileHistoryInfo> GetExportListAsync()
+        public List<ZgFileHistoryInfo> GetExportList()
         {
             lock (_lock) { return _history.Exports.ToList(); }
         }

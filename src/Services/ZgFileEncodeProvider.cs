@@ -17,7 +17,7 @@ namespace music_player.Services
         /// <param name="targetPath"></param>
         /// <param name="processResult"></param>
         /// <returns></returns>
-        public static Result DecodeAndUnZipFile(string mp3Path, string txtPath, string targetPath, Action<int, int>? processResult = null)
+        public static Result ZipAndEncodeFile(string mp3Path, string txtPath, string targetPath, Action<int, int>? processResult = null)
         {
             if (!File.Exists(mp3Path) || !File.Exists(txtPath))
             {

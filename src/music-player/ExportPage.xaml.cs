@@ -24,7 +24,7 @@ public partial class ExportPage : UserControl
         InitializeComponent();
         _zgFileRepository = App.ServiceProvider.GetService<IZgFileRepository>()!;
         listExported.ItemsSource = FileInfos;
-        foreach (var item in _zgFileRepository.GetExportListAsync())
+        foreach (var item in _zgFileRepository.GetExportList())
         {
             FileInfos.Add(item);
         }
@@ -41,7 +41,7 @@ public partial class ExportPage : UserControl
 
         var exportPath = Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "Export")).FullName;
         var targetPath = Path.Combine(exportPath, file.Name + ".zg");
-        var result = ZgFileEncodeProvider.DecodeAndUnZipFile(file.Mp3Path, file.TxtPath, targetPath);
+        var result = ZgFileEncodeProvider.ZipAndEncodeFile(file.Mp3Path, file.TxtPath, targetPath);
         if (result.IsSuccess)
         {
             var fileInfo = new ZgFileHistoryInfo { Id = DateTime.Now.ToTimestamp(true), Name = file.Name, RealPath = targetPath };

@@ -49,7 +49,7 @@ public partial class ImportPage : UserControl
     private List<ZgFileHistoryInfo> LoadFileHistoryInfos()
     {
         var list = new List<ZgFileHistoryInfo>();
-        foreach (var item in _zgFileRepository.GetImportListAsync())
+        foreach (var item in _zgFileRepository.GetImportList())
         {
             if (File.Exists(item.RealPath))
             {

@@ -20,8 +20,8 @@ namespace music_player.Tests
             var reopened = new ZgFileRepository(path);
 
             Assert.Equal(new[] { "1 a /songs/a.zg", "2 b /songs/b.zg" },
-                reopened.GetImportListAsync().Select(item => $"{item.Id} {item.Name} {item.RealPath}"));
-            Assert.Equal("3 c /export/c.zg", reopened.GetExportListAsync().Select(item => $"{item.Id} {item.Name} {item.RealPath}").Single());
+                reopened.GetImportList().Select(item => $"{item.Id} {item.Name} {item.RealPath}"));
+            Assert.Equal("3 c /export/c.zg", reopened.GetExportList().Select(item => $"{item.Id} {item.Name} {item.RealPath}").Single());
             Assert.DoesNotContain("Mp3Path", File.ReadAllText(path));
         }
 
@@ -35,13 +35,13 @@ namespace music_player.Tests
             repository.InsertExportFile(new ZgFileHistoryInfo { Id = 3, Name = "c", RealPath = "c.zg" });
 
             repository.DeleteImportFile(1);
-            var afterDelete = new ZgFileRepository(path).GetImportListAsync().Select(item => item.Id).ToList();
+            var afterDelete = new ZgFileRepository(path).GetImportList().Select(item => item.Id).ToList();
             repository.ClearImportFiles();
             var reopened = new ZgFileRepository(path);
 
             Assert.Equal(new long[] { 2 }, afterDelete);
-            Assert.Empty(reopened.GetImportListAsync());
-            Assert.Single(reopened.GetExportListAsync());
+            Assert.Empty(reopened.GetImportList());
+            Assert.Single(reopened.GetExportList());
         }
     }
 }

@@ -17,7 +17,7 @@ namespace music_player.Tests
             var txtPath = SectionFiles.WriteSong(Path.Combine(folder, "import-song.txt"));
             var zgPath = Path.Combine(folder, "我的歌.zg");
 
-            var encoded = ZgFileEncodeProvider.DecodeAndUnZipFile(mp3Path, txtPath, zgPath);
+            var encoded = ZgFileEncodeProvider.ZipAndEncodeFile(mp3Path, txtPath, zgPath);
             var decoded = ZgFileDecodeProvider.DecodeAndUnZipFile(zgPath);
 
             Assert.True(encoded.IsSuccess, encoded.Message);
@@ -38,7 +38,7 @@ namespace music_player.Tests
             File.WriteAllText(notZg, "just some text, neither zipped nor encrypted");
 
             var decoded = ZgFileDecodeProvider.DecodeAndUnZipFile(notZg);
-            var encoded = ZgFileEncodeProvider.DecodeAndUnZipFile(Path.Combine(folder, "missing.mp3"), notZg, Path.Combine(folder, "out.zg"));
+            var encoded = ZgFileEncodeProvider.ZipAndEncodeFile(Path.Combine(folder, "missing.mp3"), notZg, Path.Combine(folder, "out.zg"));
 
             Assert.False(decoded.IsSuccess);
             Assert.False(string.IsNullOrEmpty(decoded.Message));
@@ -54,14 +54,14 @@ namespace music_player.Tests
             File.WriteAllBytes(mp3Path, new byte[] { 1, 2, 3 });
             var txtPath = SectionFiles.WriteSong(Path.Combine(folder, "export-song.txt"));
             var zgPath = Path.Combine(folder, "export-song.zg");
-            ZgFileEncodeProvider.DecodeAndUnZipFile(mp3Path, txtPath, zgPath);
+            ZgFileEncodeProvider.ZipAndEncodeFile(mp3Path, txtPath, zgPath);
             var file = ZgFileDecodeProvider.DecodeAndUnZipFile(zgPath).Data!;
             var sections = SectionFileOperator.Read(file.TxtPath, 8000).Data!;
 
             file.MusicSections = MusicSectionUtil.ModifySection(sections, sections[2], "flash", null, null);
             var saved = file.Save();
             var exportPath = Path.Combine(folder, "exported.zg");
-            var exported = ZgFileEncodeProvider.DecodeAndUnZipFile(file.Mp3Path, file.TxtPath, exportPath);
+            var exported = ZgFileEncodeProvider.ZipAndEncodeFile(file.Mp3Path, file.TxtPath, exportPath);
             var reopened = ZgFileDecodeProvider.DecodeAndUnZipFile(exportPath).Data!;
 
             Assert.True(saved.IsSuccess, saved.Message);
