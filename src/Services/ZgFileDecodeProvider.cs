@@ -17,8 +17,7 @@ namespace music_player.Services
         /// <returns></returns>
         public static Result<UnzipZgFileInfo> DecodeAndUnZipFile(string path, Action<int, int>? processResult = null)
         {
-            var decodeWorkPath = ZgFilePathProvider.GetDecodeWorkPath(path);
-            var decodeWorkFile = Path.Combine(decodeWorkPath);
+            var decodeWorkFile = ZgFilePathProvider.GetDecodeWorkPath(path);
             File.Copy(path, decodeWorkFile, true);
             try
             {

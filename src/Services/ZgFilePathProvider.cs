@@ -22,24 +22,24 @@ namespace music_player.Services
 
         public static string GetDecodeWorkPath(string path)
         {
-            var path2 = Path.Combine(GetWorkPlacePath(), "Decode");
-            if (!Directory.Exists(path2))
+            var decodePath = Path.Combine(GetWorkPlacePath(), "Decode");
+            if (!Directory.Exists(decodePath))
             {
-                Directory.CreateDirectory(path2);
+                Directory.CreateDirectory(decodePath);
             }
 
-            return Path.Combine(path2, Path.GetFileName(path));
+            return Path.Combine(decodePath, Path.GetFileName(path));
         }
 
         public static string GetEncodeWorkPath()
         {
-            var path2 = Path.Combine(GetWorkPlacePath(), "Encode");
-            if (!Directory.Exists(path2))
+            var encodePath = Path.Combine(GetWorkPlacePath(), "Encode");
+            if (!Directory.Exists(encodePath))
             {
-                Directory.CreateDirectory(path2);
+                Directory.CreateDirectory(encodePath);
             }
 
-            return path2;
+            return encodePath;
         }
     }
 }

@@ -228,11 +228,11 @@ namespace music_player.Utils
 
             if (musicBeatList.Any())
             {
-                var eachTime = sectionList.Count == 1 && sectionList[0].SectionName.Contains("Empty", StringComparison.OrdinalIgnoreCase);
-                var k = eachTime ? musicBeatList[0].BeatNo : targetBeat.BeatNo;
+                var isOnlyEmptySection = sectionList.Count == 1 && sectionList[0].SectionName.Contains("Empty", StringComparison.OrdinalIgnoreCase);
+                var startBeatNo = isOnlyEmptySection ? musicBeatList[0].BeatNo : targetBeat.BeatNo;
                 var number = 1;
-                var n = 0;
-                var m = eachTime ? musicBeatList.Count : 4;
+                var newSectionBeat = 0;
+                var newSectionLength = isOnlyEmptySection ? musicBeatList.Count : 4;
                 var tempSectionName = "";
                 foreach (var beat in musicBeatList)
                 {
@@ -241,21 +241,21 @@ namespace music_player.Utils
                         tempSectionName = beat.SectionName;
                     }
 
-                    if (beat.BeatNo == k)
+                    if (beat.BeatNo == startBeatNo)
                     {
-                        n = 1;
+                        newSectionBeat = 1;
                     }
 
-                    if (n == m + 1)
+                    if (newSectionBeat == newSectionLength + 1)
                     {
                         beat.SectionName = string.IsNullOrEmpty(beat.SectionName) ? tempSectionName : beat.SectionName;
-                        n = 0;
+                        newSectionBeat = 0;
                     }
 
-                    if (n >= 1 && n <= m)
+                    if (newSectionBeat >= 1 && newSectionBeat <= newSectionLength)
                     {
-                        beat.SectionName = n == 1 ? (beat.SectionName = sectionName) : "";
-                        n++;
+                        beat.SectionName = newSectionBeat == 1 ? sectionName : "";
+                        newSectionBeat++;
                     }
 
                     if (!String.IsNullOrEmpty(beat.SectionName))

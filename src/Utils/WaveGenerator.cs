@@ -37,7 +37,7 @@ namespace music_player.Utils
                 var sourceLength = sampleChannel.Length / singleSampeSize / sampleChannel.WaveFormat.Channels;
                 var perSecondSampleCount = points <= 0 ? 10 : points;//每秒采集
 
-                var totalStepCount = (int)Math.Ceiling(((double)validDuringTime / 1000 * perSecondSampleCount));
+                var totalStepCount = (int)Math.Ceiling(validDuringTime / 1000 * perSecondSampleCount);
                 var fftFullScaleArr = new float[totalStepCount * 2];
 
                 var step = (int)Math.Ceiling(sampleChannel.TotalTime.TotalSeconds * perSecondSampleCount);
@@ -57,7 +57,6 @@ namespace music_player.Utils
                 var left = 0f;
                 var right = 0f;
 
-                var startT = DateTime.Now;
                 var index = 0;
                 for (; i < totalStepCount; i++)
                 {
