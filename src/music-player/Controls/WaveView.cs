@@ -57,16 +57,13 @@ namespace music_player
 
         private static void OnChangedCenterLineBrush(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var oldValue = (Brush)e.OldValue;
-            var newValue = (Brush)e.NewValue;
-            ((WaveView)d)._centerLine.Stroke = newValue;
+            ((WaveView)d)._centerLine.Stroke = (Brush)e.NewValue;
         }
 
         private static object OnCoerceCenterLineBrush(
             DependencyObject d, object baseValue)
         {
-            var result = baseValue;
-            return result;
+            return baseValue;
         }
 
         #endregion
@@ -366,7 +363,7 @@ namespace music_player
                 var position = item.TransformToVisual(this).Transform(new Point(0, 0));
                 var rect = new Rect(
                     position,
-                    new Size((double)item.ActualWidth, (double)item.ActualHeight));
+                    new Size(item.ActualWidth, item.ActualHeight));
                 if (rect.Contains(point))
                 {
                     result = true;
@@ -394,10 +391,6 @@ namespace music_player
                 return;
             }
             var visibleWidth = _chooseRegionCanvas.RenderSize.Width;
-            var height = _chooseRegionCanvas.RenderSize.Height;
-            var timelineHeight = _timelineCanvas?.RenderSize.Height;
-            var sectionHeight = _sectionCanvas?.RenderSize.Height;
-            var actualWidth = _currentMillsPerWidth;
 
             var mousePosition = e.GetPosition(this);
             var deltaX = mousePosition.X - (_lastMouseLeftPoint?.X);
@@ -477,10 +470,6 @@ namespace music_player
                 return;
             }
             var visibleWidth = _chooseRegionCanvas.RenderSize.Width;
-            var height = _chooseRegionCanvas.RenderSize.Height;
-            var timelineHeight = _timelineCanvas?.RenderSize.Height;
-            var sectionHeight = _sectionCanvas?.RenderSize.Height;
-            var actualWidth = _currentMillsPerWidth;
 
             var mousePosition = e.GetPosition(this);
             var deltaX = mousePosition.X - (_lastMouseLeftPoint?.X);
@@ -515,7 +504,7 @@ namespace music_player
             if (isMouseUp)
             {
                 var beatList = _model.SectionList.SelectMany(item => item.MusicBeatList).OrderBy(item => item.StartTime).ToList();
-                var seekBeat = beatList.ToList().LastOrDefault(item => item.StartTime < _currentEndCursorMills) ?? minBeat;
+                var seekBeat = beatList.LastOrDefault(item => item.StartTime < _currentEndCursorMills) ?? minBeat;
                 if (seekBeat.BeatNo < minBeat.BeatNo)
                 {
                     seekBeat = minBeat;
@@ -592,9 +581,6 @@ namespace music_player
             var width = _timelineCanvas.RenderSize.Width;
             var height = _timelineCanvas.RenderSize.Height;
             var totalMills = _model.TotalTime * 1000;
-            var fullWidthMills = totalMills / width;
-            var limitedMills = Math.Max(1, Math.Min(_currentMillsPerWidth, fullWidthMills));
-
             var nextShowWidth = Math.Min(width * _currentMillsPerWidth, totalMills);
             var maxOffsetMills = totalMills - nextShowWidth;
             var startMills = Math.Max(0, Math.Min(_currentOffsetMills, maxOffsetMills));
@@ -682,8 +668,6 @@ namespace music_player
                 rightPoints.Add(new Point(0, topHeight));
 
                 var totalMills = _model.TotalTime * 1000;
-                var fullWidthMills = totalMills / width;
-                var limitedMills = Math.Max(1, Math.Min(_currentMillsPerWidth, fullWidthMills));
                 var nextShowWidth = Math.Min(width * _currentMillsPerWidth, totalMills);
                 var maxOffsetMills = totalMills - nextShowWidth;
                 var startMills = Math.Max(0, Math.Min(_currentOffsetMills, maxOffsetMills));
@@ -698,8 +682,8 @@ namespace music_player
                 for (var i = 0; i < sliceLength; i++)
                 {
                     x = i * singleWidth;
-                    val = (tempLeft[offsetLength + i] - 0) * 1 / 1.2 * topHeight;
-                    valLeft = (tempRight[offsetLength + i] - 0) * 1 / 1.2 * topHeight;
+                    val = tempLeft[offsetLength + i] / 1.2 * topHeight;
+                    valLeft = tempRight[offsetLength + i] / 1.2 * topHeight;
                     yLeft = topHeight - val;
                     yRight = _isOneSide ? topHeight - valLeft : topHeight + valLeft;
                     leftPoints.Add(new Point(x, yLeft));
@@ -750,7 +734,6 @@ namespace music_player
             var brushCurrent = new SolidColorBrush(Color.FromArgb(0xFF, 0x8A, 0x38, 0xF5));
 
             var width = _sectionCanvas.RenderSize.Width;
-            var height = _sectionCanvas.RenderSize.Height;
 
             var totalMills = _model.TotalTime * 1000;
             var nextShowWidth = Math.Min(width * _currentMillsPerWidth, totalMills);
@@ -875,7 +858,6 @@ namespace music_player
 
             if (_model?.SectionList?.SelectMany(item => item.MusicBeatList).ToList() is { Count: > 0 })
             {
-                var timelineHeight = _timelineCanvas?.RenderSize.Height;
                 var sectionHeight = _sectionCanvas?.RenderSize.Height ?? 0;
                 var width = _chooseRegionCanvas.RenderSize.Width;
                 var height = _chooseRegionCanvas.RenderSize.Height;

@@ -393,10 +393,6 @@ namespace music_player
             }
 
             double renderWidth = _chooseRegionCanvas.RenderSize.Width;
-            _ = _chooseRegionCanvas.RenderSize.Height;
-            _ = _topCanvas?.RenderSize.Height;
-            _ = _sectionCanvas?.RenderSize.Height;
-            _ = _currentMillsPerWidth;
 
             Point p = e.GetPosition(this);
             double dx = p.X - _lastMouseLeftPoint?.X ?? p.X;
@@ -430,21 +426,21 @@ namespace music_player
             if (isMouseUp)
             {
                 var musicBeatList = _model.SectionList.SelectMany(item => item.MusicBeatList).OrderBy(item => item.StartTime).ToList();
-                var minBeat = musicBeatList.FirstOrDefault();
-                var maxBeat = musicBeatList.LastOrDefault(item => item.StartTime <= _currentStartCursorMills) ?? minBeat;
-                if (maxBeat.BeatNo < leftCursor.BeatNo)
+                var firstBeat = musicBeatList.FirstOrDefault();
+                var seekBeat = musicBeatList.LastOrDefault(item => item.StartTime <= _currentStartCursorMills) ?? firstBeat;
+                if (seekBeat.BeatNo < leftCursor.BeatNo)
                 {
-                    maxBeat = leftCursor;
+                    seekBeat = leftCursor;
                 }
-                else if (maxBeat.BeatNo > rightCursor.BeatNo)
+                else if (seekBeat.BeatNo > rightCursor.BeatNo)
                 {
-                    maxBeat = rightCursor;
+                    seekBeat = rightCursor;
                 }
 
-                _currentStartCursorMills = maxBeat.StartTime;
+                _currentStartCursorMills = seekBeat.StartTime;
                 DrawChooseRegion();
                 DrawSection();
-                _model.SlideToStartBeat = maxBeat;
+                _model.SlideToStartBeat = seekBeat;
             }
             else
             {
@@ -466,10 +462,6 @@ namespace music_player
                 return;
             }
             double renderWidth = _chooseRegionCanvas.RenderSize.Width;
-            _ = _chooseRegionCanvas.RenderSize.Height;
-            _ = _topCanvas?.RenderSize.Height;
-            _ = _sectionCanvas?.RenderSize.Height;
-            _ = _currentMillsPerWidth;
 
             Point p = e.GetPosition(this);
             double dx = p.X - _lastMouseLeftPoint?.X ?? p.X;
@@ -503,20 +495,20 @@ namespace music_player
 
             if (isMouseUp)
             {
-                MusicBeatBean maxBeat = _model.SectionList.SelectMany(item => item.MusicBeatList).OrderBy(item => item.StartTime).ToList().LastOrDefault(item => item.StartTime < _currentEndCursorMills) ?? leftCursor;
-                if (maxBeat.BeatNo < leftCursor.BeatNo)
+                MusicBeatBean seekBeat = _model.SectionList.SelectMany(item => item.MusicBeatList).OrderBy(item => item.StartTime).ToList().LastOrDefault(item => item.StartTime < _currentEndCursorMills) ?? leftCursor;
+                if (seekBeat.BeatNo < leftCursor.BeatNo)
                 {
-                    maxBeat = leftCursor;
+                    seekBeat = leftCursor;
                 }
-                else if (maxBeat.BeatNo > rightCursor.BeatNo)
+                else if (seekBeat.BeatNo > rightCursor.BeatNo)
                 {
-                    maxBeat = rightCursor;
+                    seekBeat = rightCursor;
                 }
 
-                _currentEndCursorMills = maxBeat.EndTime;
+                _currentEndCursorMills = seekBeat.EndTime;
                 DrawChooseRegion();
                 DrawSection();
-                _model.SlideToEndBeat = maxBeat;
+                _model.SlideToEndBeat = seekBeat;
             }
             else
             {
@@ -586,9 +578,6 @@ namespace music_player
             rightPoints.Add(new Point(0, height));
 
             double totalMills = _model.TotalTime * 1000;
-            double millsPerWidth = totalMills / width;
-            double maxMillsPerWidth = Math.Max(1, Math.Min(_currentMillsPerWidth, millsPerWidth));
-
             double displayMills = Math.Min(width * _currentMillsPerWidth, totalMills);
             double maxOffsetMills = totalMills - displayMills;
 
@@ -607,8 +596,8 @@ namespace music_player
             for (int i = 0; i < displayDataLength; i++)
             {
                 x = i * unitWidth;
-                leftWaveValue = (leftData[offsetDataIndex + i] - 0.0) / 1.2 * height;
-                rightWaveValue = (rightData[offsetDataIndex + i] - 0.0) / 1.2 * height;
+                leftWaveValue = leftData[offsetDataIndex + i] / 1.2 * height;
+                rightWaveValue = rightData[offsetDataIndex + i] / 1.2 * height;
                 topY = height - leftWaveValue;
                 bottomY = height + rightWaveValue;
 
@@ -642,11 +631,10 @@ namespace music_player
                 return;
             }
 
-            Brush acquiescentForeground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
-            Brush acquiescentBackground = new SolidColorBrush(Color.FromArgb(255, 138, 56, 245));
+            Brush sectionForeground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
+            Brush currentSectionBackground = new SolidColorBrush(Color.FromArgb(255, 138, 56, 245));
 
             double width = _sectionCanvas.RenderSize.Width;
-            _ = _sectionCanvas.RenderSize.Height;
             double totalMills = _model!.TotalTime * 1000;
             double displayMills = Math.Min(width * _currentMillsPerWidth, totalMills);
             double maxOffsetMills = totalMills - displayMills;
@@ -696,8 +684,8 @@ namespace music_player
                 {
                     FontSize = 9,
                     Margin = new Thickness(x, 0, 0, 0),
-                    Foreground = acquiescentForeground,
-                    Background = section.StartBeatNo == currentSection?.StartBeatNo ? acquiescentBackground : section.SectionColor,
+                    Foreground = sectionForeground,
+                    Background = section.StartBeatNo == currentSection?.StartBeatNo ? currentSectionBackground : section.SectionColor,
                     Text = section.SectionTitle,
                     Width = (sectionWidth - 1) <= 0 ? Math.Max(sectionWidth, 0) : sectionWidth - 1,
                     Padding = new Thickness(2, 3, 2, 3),
@@ -862,7 +850,6 @@ namespace music_player
             List<MusicBeatBean>? beatList = _model?.SectionList?.SelectMany(item => item.MusicBeatList).ToList();
             if (beatList is not null && beatList.Count > 0)
             {
-                _ = _topCanvas?.RenderSize.Height;
                 double bottomHeight = _sectionCanvas?.RenderSize.Height ?? 0;
                 double width = _chooseRegionCanvas.RenderSize.Width;
                 double height = _chooseRegionCanvas.RenderSize.Height;
@@ -1011,7 +998,6 @@ namespace music_player
             double mpc = totalMills / width;
 
             _currentOffsetMills = 0;
-            _currentOffsetMills = 0;
             _currentMillsPerWidth = Math.Min(10, mpc);
             _currentStartCursorMills = -1;
             _currentEndCursorMills = -1;
@@ -1059,8 +1045,7 @@ namespace music_player
                 if (sectionStartMills >= (_currentOffsetMills + displayMills) || sectionEndMills <= _currentOffsetMills)
                 {
                     double maxOffsetMills = totalMills - displayMills;
-                    var offset = Math.Max(0, Math.Min(sectionStartMills, maxOffsetMills));
-                    _currentOffsetMills = offset;
+                    _currentOffsetMills = Math.Max(0, Math.Min(sectionStartMills, maxOffsetMills));
                 }
 
                 _currentStartCursorMills = sectionStartMills;
