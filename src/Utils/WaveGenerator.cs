@@ -38,7 +38,7 @@ namespace music_player.Utils
                 var perSecondSampleCount = points <= 0 ? 10 : points;//每秒采集
 
                 var totalStepCount = (int)Math.Ceiling(validDuringTime / 1000 * perSecondSampleCount);
-                var fftFullScaleArr = new float[totalStepCount * 2];
+                var peakValues = new float[totalStepCount * 2];
 
                 var step = (int)Math.Ceiling(sampleChannel.TotalTime.TotalSeconds * perSecondSampleCount);
                 //得到采样间隔数
@@ -66,8 +66,8 @@ namespace music_player.Utils
                     right = tempWaveSample.Count == 0 ? 0 : tempWaveSample.Where((value, index) => (index % 2) == 1).Max();
 
                     index = i * 2;
-                    fftFullScaleArr[index] = left;
-                    fftFullScaleArr[index + 1] = right;
+                    peakValues[index] = left;
+                    peakValues[index + 1] = right;
 
                     tempWaveSample.Clear();
                 }
@@ -78,7 +78,7 @@ namespace music_player.Utils
                 audioStream.Close();
                 audioStream.Dispose();
 
-                return fftFullScaleArr;
+                return peakValues;
             }
             catch (Exception)
             {

@@ -75,8 +75,8 @@ namespace music_player
             TimeSpan time = TimeSpan.FromSeconds(position);
             currentPosition.Text = string.Format(time.TotalHours > 1 ? @"{0:hh\:mm\:ss}" : @"{0:mm\:ss\.fff}", time);
 
-            TimeSpan time2 = TimeSpan.FromSeconds(_wavePlayer.TotalTime - position);
-            remainingTime.Text = "-" + string.Format(time2.TotalHours > 1 ? @"{0:hh\:mm\:ss}" : @"{0:mm\:ss\.fff}", time2);
+            TimeSpan remaining = TimeSpan.FromSeconds(_wavePlayer.TotalTime - position);
+            remainingTime.Text = "-" + string.Format(remaining.TotalHours > 1 ? @"{0:hh\:mm\:ss}" : @"{0:mm\:ss\.fff}", remaining);
         }
 
         private void btnPlay_Click(object sender, RoutedEventArgs e)
