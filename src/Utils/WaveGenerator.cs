@@ -72,12 +72,6 @@ namespace music_player.Utils
                     tempWaveSample.Clear();
                 }
 
-                sampleChannel.Close();
-                sampleChannel.Dispose();
-
-                audioStream.Close();
-                audioStream.Dispose();
-
                 return peakValues;
             }
             catch (Exception)
